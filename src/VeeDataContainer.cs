@@ -76,4 +76,35 @@ namespace Agilent.TMFramework.VeeInterop
 
 	#endregion
 
+	/// <summary>
+	/// Wraps a native container and is bound to the library that made it.
+	/// </summary>
+	public class VeeDataContainer : MarshalByRefObject
+	{
+		private VeeLibrary m_parentLibrary;
+		private AgilentCallableVEELib.VeeDataContainer m_vdc;
+
+		/// <summary>
+		/// Creates the native container through the library's call server, so a disposed library
+		/// throws ObjectDisposedException.
+		/// </summary>
+		internal VeeDataContainer(VeeLibrary parentLibrary) : this(parentLibrary, parentLibrary.CallServer.CreateVeeDataContainer())
+		{
+		}
+
+		internal VeeDataContainer(VeeLibrary parentLibrary, AgilentCallableVEELib.VeeDataContainer vdc)
+		{
+			m_parentLibrary = parentLibrary;
+			m_vdc = vdc;
+		}
+
+		internal AgilentCallableVEELib.VeeDataContainer VDC
+		{
+			get
+			{
+				return m_vdc;
+			}
+		}
+	}
+
 }

@@ -196,11 +196,12 @@ namespace Agilent.TMFramework.VeeInterop
 
 		/// <summary>
 		/// Loops until the runtime wrapper's reference count reaches zero, so each wrapper is fully
-		/// released even if it was handed out more than once.
+		/// released even if it was handed out more than once. Objects that are not COM objects have
+		/// no wrapper to release.
 		/// </summary>
 		private void ReleaseComObjectHelper(object obj)
 		{
-			if (obj != null)
+			if (obj != null && Marshal.IsComObject(obj))
 			{
 				while (Marshal.ReleaseComObject(obj) > 0);
 			}
@@ -258,7 +259,7 @@ namespace Agilent.TMFramework.VeeInterop
 
 			// Dispatch-facility errors are numbered from this base, so 0x800402BC becomes error
 			// number 700.
-			const int baseErrorNumber = unchecked((int)0x80040200);
+			const int baseErrorNumber = unchecked((int)0x80040000);
 			int errorNumber = ex.ErrorCode - baseErrorNumber;
 			return new VeeException(errorNumber, ex.Message, ex);
 		}
