@@ -384,12 +384,12 @@ namespace Agilent.TMFramework.VeeInterop
 			}
 			else if ((VeeDataType)vdc.DataType == VeeDataType.Waveform)
 			{
-				double start, increment;
-				object start2 = 0.0, increment2 = 0.0, mapType = (AgilentCallableVEELib.VeeMapType)VeeMapType.None;
+				double start, stopTime;
+				object start2 = 0.0, stopTime2 = 0.0, mapType = (AgilentCallableVEELib.VeeMapType)VeeMapType.None;
 				object data = new double[0];
-				vdc.GetWaveform(ref start2, ref increment2, ref mapType, ref data);
+				vdc.GetWaveform(ref start2, ref stopTime2, ref mapType, ref data);
 				start = (double)start2;
-				increment = (double)increment2;
+				stopTime = (double)stopTime2;
 				double[] yaxis = (double[])data;
 
 				// Fewer than two points gives no spacing to compute, since the delta divides by
@@ -400,11 +400,11 @@ namespace Agilent.TMFramework.VeeInterop
 					throw new UnsupportedValueConversionException(message);
 				}
 
-				// The second value is treated as the stop time, so the spacing is the span over
-				// the number of intervals: start 0, stop 1 and 11 points give 0.1.
-				double spectrumDelta = (increment - start) / (yaxis.Length - 1);
+				// The spacing is the span over the number of intervals: start 0, stop 1 and 11
+				// points give 0.1.
+				double timeDelta = (stopTime - start) / (yaxis.Length - 1);
 
-				return new Waveform(yaxis, start, spectrumDelta);
+				return new Waveform(yaxis, start, timeDelta);
 			}
 			else if ((VeeDataType)vdc.DataType == VeeDataType.Spectrum)
 			{
