@@ -365,9 +365,9 @@ namespace Agilent.TMFramework.VeeInterop
 				}
 				else if ((VeeDataShape)vdc.DataShape == VeeDataShape.Array1D)
 				{
-					object dataAttr = new double[0,0];
-					vdc.GetComplex1DArray(ref dataAttr);
-					double[,] data = (double[,])dataAttr;
+					object boxedData = new double[0,0];
+					vdc.GetComplex1DArray(ref boxedData);
+					double[,] data = (double[,])boxedData;
 
 					// The copy loop runs over NumElements, so it relies on the returned array
 					// having at least that many rows.
@@ -385,11 +385,11 @@ namespace Agilent.TMFramework.VeeInterop
 			else if ((VeeDataType)vdc.DataType == VeeDataType.Waveform)
 			{
 				double start, stopTime;
-				object start2 = 0.0, stopTime2 = 0.0, mapType = (AgilentCallableVEELib.VeeMapType)VeeMapType.None;
+				object boxedStart = 0.0, boxedStopTime = 0.0, mapType = (AgilentCallableVEELib.VeeMapType)VeeMapType.None;
 				object data = new double[0];
-				vdc.GetWaveform(ref start2, ref stopTime2, ref mapType, ref data);
-				start = (double)start2;
-				stopTime = (double)stopTime2;
+				vdc.GetWaveform(ref boxedStart, ref boxedStopTime, ref mapType, ref data);
+				start = (double)boxedStart;
+				stopTime = (double)boxedStopTime;
 				double[] yaxis = (double[])data;
 
 				// Fewer than two points gives no spacing to compute, since the delta divides by
@@ -409,12 +409,12 @@ namespace Agilent.TMFramework.VeeInterop
 			else if ((VeeDataType)vdc.DataType == VeeDataType.Spectrum)
 			{
 				double startFrequency, delta;
-				object startFrequency2 = 0.0, delta2 = 0.0, mapType = (AgilentCallableVEELib.VeeMapType)VeeMapType.None;
+				object boxedStartFrequency = 0.0, boxedDelta = 0.0, mapType = (AgilentCallableVEELib.VeeMapType)VeeMapType.None;
 				object data = new double[0,2];
-				vdc.GetSpectrum(ref startFrequency2, ref delta2, ref mapType, ref data);
+				vdc.GetSpectrum(ref boxedStartFrequency, ref boxedDelta, ref mapType, ref data);
 
-				startFrequency = (double)startFrequency2;
-				delta = (double)delta2;
+				startFrequency = (double)boxedStartFrequency;
+				delta = (double)boxedDelta;
 				double[,] complexSpectrumPolar = (double[,])data;
 
 				// Spectra with fewer than two points are rejected, just as waveforms are.
